@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface ICamTrackable {
+    /// <summary>
+    /// The point a camera should follow for this object.
+    /// </summary>
+    Vector3 GetDesiredTrackingPos();
+}
