@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Tower that rescans for a target every 30 frames and applies damage in 0.25s chunks scaled by

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ChoiceInstanceMethods;
 using UnityEngine.UI;
 using TMPro;
 

@@ -1,6 +1,4 @@
 using Assets.Code;
-using Assets.Code.Enum_Types;
-using Assets.Code.Manager;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;

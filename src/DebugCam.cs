@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Code.Modding;
 
 public class CameraState
 {

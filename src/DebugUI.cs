@@ -1,7 +1,6 @@
 using UnityEngine;
 using Assets.Code;
 using UnityEngine.UI;
-using Pathfinding;
 using UnityEngine.EventSystems;
 
 public class DebugUI : MonoBehaviour {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Vectrosity;
 
 /// <summary>
 /// Spawns dragons on season changes as the population grows and tracks the active ones for the

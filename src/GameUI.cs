@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Model;
 using System;
 using System.Linq;
 using UnityEngine;

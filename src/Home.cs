@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Save;
 using System.Linq;
 using System.Runtime.Serialization;
 using Assets.Code;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using Assets.Code;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
-using Pathfinding;
 using System.Linq;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using ChoiceInstanceMethods;
 using DG.Tweening;
 using Assets.Code.Interface;
 

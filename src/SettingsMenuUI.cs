@@ -1,13 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Assets.Map;
 using Assets;
-using Assets.Simulation;
-using Assets.Simulation.Units;
-using Assets.Simulation.Units.Helpers;
-using ProtoBuf;
-using Heroiclabs.Nakama;
 
 /// <summary>
 /// Controls write to Settings as soon as they change. OnEnable snapshots the values so Revert can

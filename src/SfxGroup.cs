@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Assets.Map;
-using Heroiclabs.Nakama;
 using Assets;
 
 /// <summary>

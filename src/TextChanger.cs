@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using Assets.Map;
 using Assets;
-using ProtoBuf;
-using Heroiclabs.Nakama;
 
 /// <summary>
 /// The Text is written only when the value changes, avoiding needless rebuilds of the UI text.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Michsky.UI.ModernUIPack;
 using System.Linq;
 
 public class TownNameUI : MonoBehaviour

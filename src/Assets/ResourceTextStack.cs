@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Assets.Code;
-using Assets.Map;
-using HC.Core.Renderers;
 
 namespace Assets
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Assets.Code.Jobs;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Code.Jobs.WorkJob;
-using static InventoryController;
 using System.Linq.Expressions;
 
 
