@@ -81,7 +81,7 @@ public class Blacksmith : ProducerBase, IOutputInfo, IResourceStorage
 
     Vector3 IResourceStorage.DropOffLocation(FreeResourceType type)
     {
-        return base.building.Center();
+        return base.b.Center();
     }
 
     bool IResourceStorage.HasResources(ResourceAmount amount)
@@ -96,7 +96,7 @@ public class Blacksmith : ProducerBase, IOutputInfo, IResourceStorage
 
     string IOutputInfo.GetError()
     {
-        if (building.GetWorkerPercent() < 0.99f)
+        if (b.GetWorkerPercent() < 0.99f)
             return "需要满员工，当前员工不足";
         else if((timeWithNoPrereqs > 90f))
         {
@@ -180,13 +180,13 @@ public class Blacksmith : ProducerBase, IOutputInfo, IResourceStorage
         base.Tick(dt);
 
         // Counts time built but lacking either input; any moment with both resets it.
-        if (building.IsBuilt() && !(internalCharcoal > 0 && internalOre > 0))
+        if (b.IsBuilt() && !(internalCharcoal > 0 && internalOre > 0))
             timeWithNoPrereqs += dt;
         else
             timeWithNoPrereqs = 0f;
 
         // The fire shows only when the building is built, open and fully staffed.
-        if (!building.IsBuilt() || !building.IsOpen() || building.GetWorkerPercent() <= 0.999f)
+        if (!b.IsBuilt() || !b.IsOpen() || b.GetWorkerPercent() <= 0.999f)
         {
             if (fire.isPlaying)
             {

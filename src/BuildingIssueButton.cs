@@ -66,7 +66,7 @@ public class BuildingIssueButton : MonoBehaviour
 			var keep = Player.inst.keep.GetComponent<Building>();
 			if(keep)
 			{
-				GameUI.inst.SelectCell(keep.GetCell(), select3d:false);
+				GameUI.inst.SelectCell(keep.GetCell(), silent:false);
 				keep.OnClickedIssue();
 				Cam.inst.SetDesiredTrackingPos(keep.transform.position + keep.size.xz() * 0.5f);
 

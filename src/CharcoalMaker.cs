@@ -5,6 +5,7 @@ using Assets.Code.Interface;
 using Assets.Code.Jobs;
 using Assets.Interface;
 using Assets.Code;
+using Assets;
 
 [RequireComponent(typeof(Building))]
 public class CharcoalMaker : Tickable, 
@@ -108,7 +109,7 @@ public class CharcoalMaker : Tickable,
     {
         // Succeeds only when the request asks for nothing but charcoal and the stack holds enough
         // of it; any other type with a positive amount fails.
-        for (int i = 0; i < (int)FreeResourceType.Total;i++ )
+        for (int i = 0; i < (int)FreeResourceType.NumTypes;i++ )
         {
             var t = (FreeResourceType)i;
 
@@ -168,7 +169,7 @@ public class CharcoalMaker : Tickable,
     void OnAddJobs(Building b)
     {
         // Create new job for charcoal
-        var j = new FreeResourceGathererJob(b, autoPerform: true);
+        var j = new FreeResourceGathererJob(b, true);
         j.initialConstraintType = FreeResourceType.Tree;
         j.filter = JobFilter;
         JobSystem.inst.AddNewJob(j);

@@ -37,7 +37,7 @@ public class DragonSpawn : MonoBehaviour, ICamTrackable
 		// keep.
 		foreach(DragonController dragon in currentDragons)
 		{
-			if(dragon.GetState() == DragonController.DragonState.EnterAction ||
+			if(dragon.GetState() == DragonController.DragonState.HarmlessMoveAction ||
 				dragon.GetState() == DragonController.DragonState.BurnMoveAction)
 			{
 				lastTracked = dragon;
@@ -67,8 +67,8 @@ public class DragonSpawn : MonoBehaviour, ICamTrackable
 
 	void OnSeasonChange(object sender, Weather.SeasonChangeArgs e)
 	{
-		// PlayerDiff.Two gets no dragons.
-		if (Player.inst.difficulty == PlayerDiff.Two)	// No dragons on easy mode
+		// Easy gets no dragons.
+		if (Player.inst.difficulty == Player.Difficulty.Easy)	// No dragons on easy mode
 			return;
 
 		// Should the preview dragon attack
@@ -78,7 +78,7 @@ public class DragonSpawn : MonoBehaviour, ICamTrackable
 			totalDragonAttacks++;
 		}
 
-		if (e.season == Season.Summer && (Player.inst.Workers.Count > startSpawningPopulationThreshold)) 
+		if (e.season == Weather.Season.Summer && (Player.inst.Workers.Count > startSpawningPopulationThreshold)) 
 		{
 			if(yearsUntilNextAttack <= 0)
 			{

@@ -4,6 +4,7 @@ using Assets.Code.Interface;
 using Assets.Interface;
 using System.Linq;
 using Assets.Code;
+using Assets;
 
 [RequireComponent(typeof(Building))]
 public class Granary : Tickable, IOutputInfo, IResourceStorage, IResourceProvider

@@ -185,7 +185,7 @@ public class Keep : MonoBehaviour, IOutputInfo, IResourceStorage, IResourceProvi
 
         // Every Cloth under the keep takes the player's banner material, which needs a
         // SkinnedMeshRenderer on each cloth object.
-        Cloth[] clothItems = Util.ComponentsInNodeAndAllDescendants<Cloth>(gameObject);
+        Cloth[] clothItems = Util.ComponentsInNodeAndAllDescendants<Cloth>(gameObject).ToArray();
         foreach (var cloth in clothItems)
         {
             var x = cloth.GetComponent<SkinnedMeshRenderer>();

@@ -168,11 +168,11 @@ public class KingdomLog : MonoBehaviour
 
     public static void SetVisible(bool v)
     {
-        inst.animator.Play(v ? SlideAnim.PlayMode.Open : SlideAnim.PlayMode.Close);
+        inst.animator.Play(v ? SlideAnim.PlayMode.Forward : SlideAnim.PlayMode.Reverse);
     }
 
     public static void SetVisibleInstant(bool v)
     {
-        inst.animator.SetInstant(v ? SlideAnim.PlayMode.Open : SlideAnim.PlayMode.Close);
+        inst.animator.SetInstant(v ? SlideAnim.PlayMode.Forward : SlideAnim.PlayMode.Reverse);
     }
 }

@@ -54,7 +54,7 @@ public class LoadSave
         try
         {
             stream = new FileStream(path + "/world", FileMode.Create, FileAccess.Write);
-            bf.Serialize(stream, new LoadSaveContainer().Pack());
+            bf.Serialize(stream, new LoadSaveContainer().Pack(null));
         }
         catch (Exception e)
         {
@@ -222,7 +222,7 @@ public class LoadSave
         try
         {
             LoadSaveContainer Container = (LoadSaveContainer)bf.Deserialize(stream);
-            Container.Unpack();
+            Container.Unpack(null);
         }
         catch (Exception e)
         {

@@ -5,6 +5,7 @@ using Assets.Code.Interface;
 using Assets.Code.Jobs;
 using Assets.Interface;
 using Assets.Code;
+using Assets;
 
 [RequireComponent(typeof(Building))]
 public class Market : Tickable, IOutputInfo, IWorkerUIDisplay, IEmployer, IResourceStorage, IResourceProvider
@@ -36,7 +37,7 @@ public class Market : Tickable, IOutputInfo, IWorkerUIDisplay, IEmployer, IResou
     }
 
     public ResourceStacks stacks;
-    List<Villager>[] peopleClaiming = new List<Villager>[(int)FreeResourceType.Total];
+    List<Villager>[] peopleClaiming = new List<Villager>[(int)FreeResourceType.NumTypes];
 
     void Awake()
     {
@@ -91,7 +92,7 @@ public class Market : Tickable, IOutputInfo, IWorkerUIDisplay, IEmployer, IResou
     void OnDemolished()
     {
         // Dump loot in B
-        for (int i = 0; i < (int)FreeResourceType.Total; i++)
+        for (int i = 0; i < (int)FreeResourceType.NumTypes; i++)
         {
             var t = (FreeResourceType)i;
             int amount = resourcesStored.Get(t);
@@ -108,7 +109,7 @@ public class Market : Tickable, IOutputInfo, IWorkerUIDisplay, IEmployer, IResou
     string Explaination()
     {
         string s = string.Empty;
-        for (int i = 0; i < (int)FreeResourceType.Total; i++)
+        for (int i = 0; i < (int)FreeResourceType.NumTypes; i++)
         {
             var t = (FreeResourceType)i;
 
@@ -239,7 +240,7 @@ public class Market : Tickable, IOutputInfo, IWorkerUIDisplay, IEmployer, IResou
 
     public bool AcceptsType(FreeResourceType t)
     {
-        return t == FreeResourceType.Food || t == FreeResourceType.Charcoal;
+        return t == FreeResourceType.Wheat || t == FreeResourceType.Charcoal;
     }
 
     public Vector3 DropOffLocation(FreeResourceType type)
@@ -249,7 +250,7 @@ public class Market : Tickable, IOutputInfo, IWorkerUIDisplay, IEmployer, IResou
 
     public bool HasResources(ResourceAmount amount)
     {
-        for (int i = 0; i < (int)FreeResourceType.Total; i++)
+        for (int i = 0; i < (int)FreeResourceType.NumTypes; i++)
         {
             var t = (FreeResourceType)i;
             // Units already claimed by villagers count as gone: with 5 stored and 2 claims, a

@@ -72,7 +72,7 @@ public class Moat : MonoBehaviour
         // The preview cell is restored every frame before it may be lowered again, so only the
         // current hover cell stays sunk.
         ResetPreviewCell();
-        if (b.IsPlaced() == false && World.inst.CanPlace(b) == PlacementError.None )
+        if (b.IsPlaced() == false && World.inst.CanPlace(b) == PlacementValidationResult.Valid )
         {
             preview_LastCellAffected = b.GetCell();
             preview_LastCellAffectedHeight = TerrainGen.inst.GetTileHeight(preview_LastCellAffected);

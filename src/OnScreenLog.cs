@@ -71,7 +71,7 @@ public class OnScreenLog : MonoBehaviour {
             // The slide animation runs only when visibility changes, not every frame. The value
             // used is from the previous frame.
             visible = anyMessageVisible;
-            animator.Play(visible ? SlideAnim.PlayMode.FlyIn : SlideAnim.PlayMode.FlyOut);
+            animator.Play(visible ? SlideAnim.PlayMode.Forward : SlideAnim.PlayMode.Reverse);
         } 
         
 

@@ -488,7 +488,7 @@ public class Player:MonoBehaviour
         for (int i = 0; i < Residentials.Count; i++)
         {
             var def = Residentials[i];
-            if(def.GetComponent<Building>().IsBuilt())
+            if((def as MonoBehaviour).GetComponent<Building>().IsBuilt())
             {
                 slots += def.GetTotalResidentialSlots();
             }

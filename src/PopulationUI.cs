@@ -28,7 +28,7 @@ public class PopulationUI : MonoBehaviour {
         // Play the slide only when the keep's presence changes, so it doesn't restart every frame.
         if (keepExists != Visible) {
             Visible = keepExists;
-            animator.Play(Visible ? SlideAnim.PlayMode.Show : SlideAnim.PlayMode.Hide);
+            animator.Play(Visible ? SlideAnim.PlayMode.Forward : SlideAnim.PlayMode.Reverse);
         }
 
         totalResidentialTextUI.SetText("{0}", (float)Player.inst.TotalResidentialSlots());

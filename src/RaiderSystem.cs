@@ -84,7 +84,7 @@ public class RaiderSystem : MonoBehaviour, ICamTrackable {
 		// Remove any invalid raider spawns
 		for (int i = 0; i < raiderSpawns.Count; i++) {
 
-			if (raiderSpawns[i].state == RaiderSpawn.RaidState.Invalid) {
+			if (raiderSpawns[i].state == RaiderSpawn.RaidState.None) {
 				Destroy(raiderSpawns[i].gameObject);
 				raiderSpawns.RemoveAt(i);
 				i--;
@@ -142,15 +142,15 @@ public class RaiderSystem : MonoBehaviour, ICamTrackable {
 
 		// Check if any raids are in progress
 		for (int i = 0; i < raiderSpawns.Count; i++) {
-			// Any raid not yet Invalid, including one that is leaving, counts as in progress and
+			// Any raid not yet back to None, including one that is leaving, counts as in progress and
 			// blocks a new decision this year.
-			if (raiderSpawns[i].state != RaiderSpawn.RaidState.Invalid) {
+			if (raiderSpawns[i].state != RaiderSpawn.RaidState.None) {
 				anyRaid = true;
 				break;
 			}
 		}
 		
-		if (!anyRaid && StreamerUI.inst.activeBonus != TwitchBonuses.SafeYear && Player.inst.difficulty != GameDifficulty.Peaceful) {
+		if (!anyRaid && StreamerUI.inst.activeBonus != TwitchBonuses.SafeYear && Player.inst.difficulty != Player.Difficulty.Peaceful) {
 			int years = SpawnDecider();
 			// A result of one or less means a raid is due within a year or was just queued, so the
 			// keep gives a warning.

@@ -28,7 +28,7 @@ public class ResourceUI : MonoBehaviour {
         bool Visible = true;
         if (Visible != this.Visible) {
             this.Visible = Visible;
-            animator.Play(this.Visible ? SlideAnim.PlayMode.FlyIn : SlideAnim.PlayMode.FlyOut);
+            animator.Play(this.Visible ? SlideAnim.PlayMode.Forward : SlideAnim.PlayMode.Reverse);
         }
 
             woodTextUI.SetText("{0}", (float)Player.inst.Resources.Get(FreeResourceType.Tree));

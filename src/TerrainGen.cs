@@ -98,7 +98,7 @@ public class TerrainGen : MonoBehaviour
     /// Only pixels recorded by SetOverlayPixelColor are cleared, which avoids a pass over the whole
     /// texture.
     /// </summary>
-    public void ClearOverlay(bool updateToo) {
+    public void ClearOverlay(bool updateToo = true) {
         if (overlayTexture == null) return;
         foreach (var pixel in lastColoredPixels) {
             overlayTexture.SetPixel((int)pixel.x, (int)pixel.y, Color.clear);

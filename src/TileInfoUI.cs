@@ -59,7 +59,7 @@ public class TileInfoUI : UIWindowBase
             tile.color = BarrenColor;
         }
 
-        if (cell.Type == ResourceType.Grass)
+        if (cell.Type == ResourceType.None)
         {
             if (cell.fertile == 2)
             {
@@ -94,7 +94,7 @@ public class TileInfoUI : UIWindowBase
             {
                 SfxSystem.inst.PlayFromBank("TileSelectTree", cell.Position);
             }
-            if (cell.Type == ResourceType.Grass)
+            if (cell.Type == ResourceType.None)
             {
                 SfxSystem.inst.PlayFromBank("TileSelectGrass", cell.Position);
             }

@@ -50,7 +50,7 @@ public class Villager : PooledObject, IResourceCarrier
     float textThoughtTime = 0.0f;
     Transform xform;
     List<FreeResource> HeldResources = new List<FreeResource>();
-	public ResourceAmount defaultCarryCapacity = null;
+	public ResourceAmount defaultCarryCapacity;
 	float happyThought = 0.0f;
 	/// <summary>
 	/// Accumulates dt in UpdateMind; once it passes 0.5s FixedTick runs with a fixed 0.5 step and
@@ -171,7 +171,7 @@ public class Villager : PooledObject, IResourceCarrier
             if (c == null) {
                 // no roads nearby, just stand in some grass
                 c = World.inst.FindMatchingSurroundingCell(transform.position, true, 10, (Cell cell) => {
-                    return (cell.OccupyingStructure.Count == 0 && cell.Type == ResourceType.Grass) || (cell.Type == ResourceType.Grass && cell.GetAssociatedData<Fire>() == null);
+                    return (cell.OccupyingStructure.Count == 0 && cell.Type == ResourceType.None) || (cell.Type == ResourceType.None && cell.GetAssociatedData<Fire>() == null);
                 });
             }
             if (c != null) {
@@ -319,7 +319,7 @@ public class Villager : PooledObject, IResourceCarrier
 
 	public int GetCarryCapacity(FreeResourceType type)
 	{
-		// defaultCarryCapacity must be assigned, since it starts null.
+		// defaultCarryCapacity must be assigned, since it starts at zero.
 		return defaultCarryCapacity.Get(type);
 
 	}

@@ -966,7 +966,7 @@ public class World : MonoBehaviour
         Cell cell = GetCellData(x, z);
         if (cell == null)  return;
 
-        if (cell.Type == ResourceType.Empty) {
+        if (cell.Type == ResourceType.None) {
             UnityEngine.Random.state = randomStoneState;
             
             // Test for stone / iron
@@ -1191,7 +1191,7 @@ public class World : MonoBehaviour
 				{
 					validationResult = PlacementValidationResult.BridgeNotInWater;
 				}
-				if (!road.IsBridge() && (cell.Type != ResourceType.Empty || cell.TreeAmount > 0))
+				if (!road.IsBridge() && (cell.Type != ResourceType.None || cell.TreeAmount > 0))
 				{
 					validationResult = PlacementValidationResult.RoadNotOnLand;
 				}
@@ -1217,11 +1217,11 @@ public class World : MonoBehaviour
 				if (touchingExisting) {
 					validationResult = PlacementValidationResult.ForesterTooCloseToForester;
 				}
-				if (cell.TreeAmount != 0 || cell.Type != ResourceType.Empty) {
+				if (cell.TreeAmount != 0 || cell.Type != ResourceType.None) {
 					validationResult = PlacementValidationResult.MustBeOnFlatLand;
 				}
 			} else if (PendingObj.UniqueName == "quarry") {
-				if (cell.Type != ResourceType.Empty || cell.TreeAmount > 0)
+				if (cell.Type != ResourceType.None || cell.TreeAmount > 0)
 				{
 					validationResult = PlacementValidationResult.MustBeOnFlatLand;
 				}
@@ -1231,7 +1231,7 @@ public class World : MonoBehaviour
 					validationResult = PlacementValidationResult.QuarryMustBeAdjacentToStone;
 				}
 			} else if (PendingObj.UniqueName == "ironmine") {
-				if (cell.Type != ResourceType.Empty || cell.TreeAmount > 0)
+				if (cell.Type != ResourceType.None || cell.TreeAmount > 0)
 				{
 					validationResult = PlacementValidationResult.MustBeOnFlatLand;
 				}
@@ -1242,7 +1242,7 @@ public class World : MonoBehaviour
 				if (cell.fertile == 0) {
 					validationResult = PlacementValidationResult.MustBeOnFertileLand;
 				}
-				if (cell.Type != ResourceType.Empty || cell.TreeAmount > 0)
+				if (cell.Type != ResourceType.None || cell.TreeAmount > 0)
 				{
 					validationResult = PlacementValidationResult.MustBeOnFlatLand;
 				}
@@ -1251,7 +1251,7 @@ public class World : MonoBehaviour
                 }
             } else if (PendingObj.UniqueName == "keep") {
                 // Trees are allowed because PlaceInternal deletes trees under a keep.
-                if (cell.Type != ResourceType.Empty) {
+                if (cell.Type != ResourceType.None) {
                     validationResult = PlacementValidationResult.MustBeOnFlatLand;
                 }
             } else if (PendingObj.UniqueName == "castleblock") {
@@ -1260,7 +1260,7 @@ public class World : MonoBehaviour
                 if (cell.TopStructure != null && !cell.TopStructureIs<CastleBlock>() && !cell.TopStructureIs<Gate>() && !cell.TopStructureIs<Assets.Pier>() ) {
                     validationResult = PlacementValidationResult.OnlyStackOnCastleBlocks;
                 }
-                if (cell.Type != ResourceType.Empty || cell.TreeAmount > 0) {
+                if (cell.Type != ResourceType.None || cell.TreeAmount > 0) {
 					validationResult = PlacementValidationResult.MustBeOnFlatLand;
 				}
             } else if (PendingObj.CategoryName == "projectiletopper") {
@@ -1272,7 +1272,7 @@ public class World : MonoBehaviour
                 if (cell.Type != ResourceType.Water ) {
 					validationResult = PlacementValidationResult.PierNotInWater;
 				}
-            } else if (cell.Type != ResourceType.Empty || cell.TreeAmount > 0) {
+            } else if (cell.Type != ResourceType.None || cell.TreeAmount > 0) {
 				validationResult = PlacementValidationResult.MustBeOnFlatLand;
 			}
 		});

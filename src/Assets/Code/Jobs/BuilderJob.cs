@@ -118,7 +118,7 @@ namespace Assets.Code.Jobs
 
 						if (amountNeeded > 0)
 						{
-							resourceProvider = FreeResourceManager.inst.FindClosestResourceProviderFor(seekingType, employee);
+							resourceProvider = FreeResourceManager.inst.FindClosestResourceProviderFor(seekingType, employee, null);
 
 							if (resourceProvider != null)
 							{

@@ -81,7 +81,7 @@ namespace Assets.Code.Jobs {
 		bool consumeOnPickup = false;
 
 		public FreeResourceManager.providerFilter filter;
-		public FreeResourceGathererJob(IEmployer e, bool _consumeOnPickup) :base(e) 
+		public FreeResourceGathererJob(IEmployer e, bool _consumeOnPickup = false) :base(e) 
 		{
             consumeOnPickup = _consumeOnPickup;
 			filter = defaultFilter;

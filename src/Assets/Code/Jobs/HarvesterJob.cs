@@ -239,7 +239,7 @@ namespace Assets.Code.Jobs
 					else
 					{
 						// if all else fails, and it's winter just drop the goods and go back to planting
-						if (Weather.inst.season == WeatherManager.Season.Winter)
+						if (Weather.inst.season == Weather.Season.Winter)
 						{
 							employee.DestroyResources();
 							status = Status.Planting;
@@ -293,7 +293,7 @@ namespace Assets.Code.Jobs
 				}
 				case Status.WaitForSummer:
 				{
-					if (Weather.inst.season == WeatherManager.Season.Winter)
+					if (Weather.inst.season == Weather.Season.Winter)
 					{
 						status = Status.Planting;
 					}

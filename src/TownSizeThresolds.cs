@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// A town title and the population that earns it.
+/// </summary>
+[Serializable]
+public class TownSizeThresolds
+{
+    public string name = "";
+    public int peopleRequired;
+}
