@@ -158,12 +158,18 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            return Subtree(includeInactive).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+            return InChildren(includeInactive).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            return Subtree(includeInactive).SelectMany(g => g.components).OfType<T>().ToArray();
+            return InChildren(includeInactive).SelectMany(g => g.components).OfType<T>().ToArray();
+        }
+
+        // As in Unity, the object's own components are found even while it is inactive.
+        List<GameObject> InChildren(bool includeInactive)
+        {
+            return includeInactive || activeInHierarchy ? Subtree(includeInactive) : new List<GameObject> { this };
         }
 
         public void GetComponentsInChildren<T>(List<T> results)

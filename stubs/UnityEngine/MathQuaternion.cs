@@ -53,7 +53,7 @@ namespace UnityEngine
         private static float Wrap(float a)
         {
             a %= 360;
-            return a < 0 ? a + 360 : a;
+            return a < 0 ? a + 360 : a + 0f;
         }
 
         public static Quaternion Euler(float x, float y, float z)

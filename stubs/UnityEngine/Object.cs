@@ -153,7 +153,15 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in Fields(from.GetType()))
             {
-                f.SetValue(to, CopyValue(f.GetValue(from), map));
+                object v = f.GetValue(from);
+                // Unity's serializer skips a plain object of a class not marked [Serializable]: the
+                // clone keeps the value its own constructor gave it.
+                if (v != null && !(v is Object || v is Array || v is Delegate || v is MemberInfo || v is string)
+                    && !v.GetType().IsValueType && !Serializable(v.GetType()) && !map.ContainsKey(v))
+                {
+                    continue;
+                }
+                f.SetValue(to, CopyValue(v, map));
             }
         }
 
