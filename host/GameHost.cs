@@ -117,7 +117,8 @@ namespace Host
             var shown = UIObjects().Where(Shown).ToList();
             var named = shown.Where(g => g.name == name || g.name == name + "(Clone)").ToList();
             return named.FirstOrDefault(Clickable) ?? named.FirstOrDefault()
-                ?? shown.FirstOrDefault(g => Clickable(g) && g.GetComponentsInChildren<Text>().Any(l => l.text == name));
+                ?? shown.FirstOrDefault(g => Clickable(g) && (g.GetComponentsInChildren<Text>().Any(l => l.text == name)
+                    || g.GetComponentsInChildren<TMP_Text>().Any(l => l.text == name)));
         }
 
         static bool Clickable(GameObject g)

@@ -106,7 +106,8 @@ namespace Host
                 new TownSizeThresolds { name = "City", peopleRequired = 100 },
             };
 
-            var log = Add<KingdomLog>(Slide("KingdomLog", hud, true));
+            // Outside the playing screen: the menus log to it and World.Setup clears its rows there.
+            var log = Add<KingdomLog>(Slide("KingdomLog", p.parent, true));
             log.Container = log.gameObject;
             log.VerticalScrollBar = Add<Scrollbar>(UI("Scrollbar", log.transform));
             log.Content = UI("Content", log.transform);
