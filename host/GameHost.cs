@@ -32,6 +32,8 @@ namespace Host
             EngineHost.SetPersistentDataPath(persistentDataPath);
             EngineHost.QuitRequested += () => Quit = true;
             Scene = GameScene.Build();
+            // The pointer rests mid-screen, not on the edge where it would pan the camera.
+            Input.SetMousePosition(new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0));
             Frame();
         }
 

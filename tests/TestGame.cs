@@ -69,11 +69,11 @@ public sealed class TestGame
 
     /// <summary>
     /// Picks the building from the build menu and, past the menu's half-second safety delay, places
-    /// it at the cell with a click, as a player does.
+    /// it at the cell with a click, as a player does; it aims again, as the camera may have moved.
     /// </summary>
     public Building Place(string uniqueName, Cell at)
     {
-        Run("click Build", "click " + uniqueName, "point " + at.x + " " + at.z, "wait 0.6", "mouse 0", "wait 0.2");
+        Run("click Build", "click " + uniqueName, "point " + at.x + " " + at.z, "wait 0.6", "point " + at.x + " " + at.z, "mouse 0", "wait 0.2");
         return World.inst.GetCellData(at.x, at.z).OccupyingStructure.LastOrDefault();
     }
 }

@@ -28,10 +28,13 @@ namespace UnityEngine
         // EndScene, nothing gets Awake or OnEnable.
         public static void BeginScene()
         {
+            // The old scene's handlers do not draw on the random stream a caller may have just seeded.
+            var seeded = Random.state;
             foreach (GameObject g in objects.Where(g => g.transform.parentT is null).ToArray())
             {
                 DestroyNow(g);
             }
+            Random.state = seeded;
             objects.Clear();
             behaviours.Clear();
             pending.Clear();
