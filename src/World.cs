@@ -1778,7 +1778,7 @@ public class World : MonoBehaviour
                     w.SetupStoneForCell(cell);
                 }
                 for (int j = 0; j < cellSaveData[i].amount; ++j) {
-                    TreeSystem.inst.PlaceTree(cell);
+                    TreeSystem.inst.PlaceTree(cell, false);
                 }
                 TerrainGen.inst.SetFertileTile(x, z, cellSaveData[i].fertile);
                 cell.StorePostGenerationType();
