@@ -122,6 +122,7 @@ namespace Host
             archer.flag = Part("flag", Off(b), 0, 1, 0).gameObject;
             archer.arrowHail = Add<ArrowHailEffect>("arrowHail", Off(b));
             archer.arrowHail.ps = Add<ParticleSystem>(archer.arrowHail.gameObject);
+            archer.arrowHail.ps.gravityModifier = 1;
             Radius(b);
 
             b = Buildings["ballista"];

@@ -386,7 +386,9 @@ namespace Host
             Add<Animator>(raider.gameObject);
             var model = Obj("Model", raider.transform).transform;
             Obj("PersonMount", model);
-            Model("Body", model);
+            // Named like the villager's parts: a hit looks up every renderer, a carried villager's too.
+            Model("body", model);
+            Model("head", model);
             raider.sword = Model("Sword", model).gameObject;
             raider.torch = Model("Torch", model).gameObject;
             Particles("Flame", raider.torch.transform);

@@ -26,6 +26,7 @@ public class CloudSystem : MonoBehaviour {
     public float threshold2 = 0.625f;
 
     Thread UpdateThread;
+    volatile bool destroyed;
 
     public float size2 = 2;
     public float stormSize2 = 3;
@@ -111,7 +112,7 @@ public class CloudSystem : MonoBehaviour {
     float locZ;
     void TickClouds()
     {
-        while (true)
+        while (!destroyed)
         {
 
 
@@ -445,8 +446,8 @@ public class CloudSystem : MonoBehaviour {
 
     private void OnDestroy()
     {
-        // The background loop never exits on its own, so it must be stopped here or it outlives
-        // the scene.
-        UpdateThread.Abort();
+        // The background loop runs until this is set, so it must be set here or it outlives the
+        // scene.
+        destroyed = true;
     }
 }

@@ -62,6 +62,8 @@ public class ogreanimcontroller : MonoBehaviour
         float dt = Time.deltaTime;
         if (state == State.Walking)
         {
+            // Root motion: the walk carries the ogre forward at fwdVel.
+            transform.position += transform.forward * fwdVel * dt;
             stride += fwdVel * dt;
             if (stride >= strideLength)
             {
