@@ -430,7 +430,8 @@ namespace Host
         static GameObject MakeDragon(string name, DragonController.DragonType type, Dragon.GroundDestructionType destruction)
         {
             var go = Prefab(name);
-            Add<Animator>(go);
+            // The falling clip's event starts the fall.
+            Add<Animator>(go).clipEvents.Add(new Animator.ClipEvent { trigger = "Falling", function = "Fall" });
             var dragon = Add<Dragon>(go);
             Add<DragonController>(go).dragonType = type;
             Model("Body", go.transform);

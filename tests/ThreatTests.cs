@@ -191,6 +191,7 @@ public class ThreatTests
         var dragon = UnityEngine.Object.Instantiate(DragonSpawn.inst.dragonLevel1Prefab).GetComponent<DragonController>();
         DragonSpawn.inst.Spawn(dragon, 1, 600, 3, 0, 2, 3, 1);
         Assert.True(Until(game, 90, () => dragon.GetState() == DragonController.DragonState.Dead));
+        Assert.True(Until(game, 30, () => dragon.transform.position.y <= 0));
         Assert.True(Until(game, 30, () => DragonSpawn.inst.currentDragons.Count == 0));
     }
 

@@ -123,8 +123,29 @@ namespace UnityEngine
 
         public float speed = 1;
 
+        /// <summary>
+        /// The animation events of the clips, as the scene's assets hold them: setting the trigger
+        /// that starts a clip sends the event's function to the object's scripts.
+        /// </summary>
+        [System.Serializable]
+        public class ClipEvent
+        {
+            public string trigger;
+            public string function;
+        }
+
+        public List<ClipEvent> clipEvents = new List<ClipEvent>();
+
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => state = stateName;
-        public void SetTrigger(string name) => parameters[name] = true;
+
+        public void SetTrigger(string name)
+        {
+            parameters[name] = true;
+            foreach (ClipEvent e in clipEvents.FindAll(e => e.trigger == name))
+            {
+                gameObject.SendMessage(e.function, SendMessageOptions.DontRequireReceiver);
+            }
+        }
         public void SetInteger(string name, int value) => parameters[name] = value;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetLayerWeight(int layer) => weights.TryGetValue(layer, out float w) ? w : layer == 0 ? 1 : 0;
