@@ -210,6 +210,7 @@ namespace Host
             var field = go ? go.GetComponent<InputField>() : null;
             if (tmp)
             {
+                tmp.StartEdit();
                 tmp.text = text;
                 tmp.EndEdit();
             }
