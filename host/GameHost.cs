@@ -128,10 +128,14 @@ namespace Host
             return g.GetComponent<Selectable>() || g.GetComponent<EventTrigger>() || g.GetComponent<IPointerClickHandler>() != null || g.GetComponent<IPointerDownHandler>() != null;
         }
 
-        /// <summary>Active, and not shrunk to nothing by its own or a parent's scale.</summary>
+        /// <summary>
+        /// Active, not moved far off screen (as the code hides some panels) and not shrunk to nothing
+        /// by its own or a parent's scale.
+        /// </summary>
         static bool Shown(GameObject g)
         {
-            if (!g.activeInHierarchy)
+            Vector3 p = g.transform.position;
+            if (!g.activeInHierarchy || Mathf.Abs(p.x) > 10 * UnityEngine.Screen.width || Mathf.Abs(p.y) > 10 * UnityEngine.Screen.height)
             {
                 return false;
             }
