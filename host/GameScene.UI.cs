@@ -85,6 +85,7 @@ namespace Host
             var trigger = Add<EventTrigger>(gold.gameObject);
             On(trigger, EventTriggerType.PointerEnter, gold.OnPointerEnter);
             On(trigger, EventTriggerType.PointerExit, gold.OnPointerExit);
+            Btn("Tax rate", gold.transform, () => Player.inst.CycleTaxRate());
 
             // Each speed toggle tells TimeManager when it is turned on; TimeManager sets them back.
             var speed = Add<SpeedControlUI>(UI("Speed", hud));
