@@ -33,6 +33,16 @@ public sealed class TestGame
         return Output.ToString();
     }
 
+    /// <summary>Plays a second at a time until the condition holds or the seconds run out.</summary>
+    public bool Until(int seconds, Func<bool> done)
+    {
+        for (int i = 0; i < seconds && !done(); i++)
+        {
+            Run("wait 1");
+        }
+        return done();
+    }
+
     /// <summary>New game on easy, straight to the playing screen.</summary>
     public TestGame Play()
     {

@@ -59,16 +59,6 @@ public class ThreatTests
         }
     }
 
-    /// <summary>Plays a second at a time until the condition holds or the seconds run out.</summary>
-    static bool Until(TestGame game, int seconds, Func<bool> done)
-    {
-        for (int i = 0; i < seconds && !done(); i++)
-        {
-            game.Run("wait 1");
-        }
-        return done();
-    }
-
     static Fire[] Fires() => FireManager.inst.fireContainer.GetComponentsInChildren<Fire>();
 
     /// <summary>
@@ -82,13 +72,13 @@ public class ThreatTests
         var keep = Town(game);
         var well = Supplied(game, "Town", "well", keep);
         var house = Build(game, "Town", "smallhouse", well.GetCell());
-        Assert.True(Until(game, 40, well.IsBuilt));
+        Assert.True(game.Until(40, well.IsBuilt));
         var cell = house.GetCell();
 
         FireManager.inst.StartFireAt(cell);
         var fire = cell.GetAssociatedData<Fire>();
         Assert.True(cell.Busy);
-        Assert.True(Until(game, 40, () => fire.Dying));
+        Assert.True(game.Until(40, () => fire.Dying));
         Assert.True(fire.life < 1);
         Assert.Equal(fire.life > 0 ? "rubble" : "smallhouse", cell.TopStructure.UniqueName);
         Assert.False(cell.Busy);
@@ -117,7 +107,7 @@ public class ThreatTests
         Assert.Same(house, house.GetCell().TopStructure);
 
         var well = Supplied(game, "Town", "well", keep);
-        Assert.True(Until(game, 40, well.IsBuilt));
+        Assert.True(game.Until(40, well.IsBuilt));
         var open = game.FreeCell(1, keep.GetCell().x, keep.GetCell().z);
         var guarded = World.inst.GetCellsData().First(c => c.Type == ResourceType.None && c.TreeAmount == 0 && c.OccupyingStructure.Count == 0
             && Vector3.Distance(c.Position, well.GetCell().Position) < 3);
@@ -135,7 +125,7 @@ public class ThreatTests
         var keep = Town(game);
         Build(game, "Town", "smallhouse", keep.GetCell());
         RaiderSystem.inst.SpawnDecider(2, 4, 1);
-        Assert.True(Until(game, 120, () => Fires().Length > 0 && Player.inst.TotalWorkers() < Player.inst.InitialWorkers));
+        Assert.True(game.Until(120, () => Fires().Length > 0 && Player.inst.TotalWorkers() < Player.inst.InitialWorkers));
         Assert.Contains(RaiderSystem.inst.raiderSpawns, s => s.state == RaiderSpawn.RaidState.Attacking);
     }
 
@@ -147,9 +137,9 @@ public class ThreatTests
         var tower = Supplied(game, "Castle", "archer", keep);
         RaiderSystem.inst.SpawnDecider(2, 4, 1);
         RaiderSpawn beaten = null;
-        Assert.True(Until(game, 80, () => (beaten = RaiderSystem.inst.raiderSpawns.FirstOrDefault(s => s.aliveRaiders.Any(r => !r.IsAlive()))) != null));
+        Assert.True(game.Until(80, () => (beaten = RaiderSystem.inst.raiderSpawns.FirstOrDefault(s => s.aliveRaiders.Any(r => !r.IsAlive()))) != null));
         Assert.True(tower.IsBuilt() && tower.GetWorkerPercent() > 0);
-        Assert.True(Until(game, 60, () => !RaiderSystem.inst.raiderSpawns.Contains(beaten)));
+        Assert.True(game.Until(60, () => !RaiderSystem.inst.raiderSpawns.Contains(beaten)));
     }
 
     /// <summary>An ogre, kill quota one in a small town, wrecks one of two houses and walks back to sleep.</summary>
@@ -165,8 +155,8 @@ public class ThreatTests
         ogre.transform.position = World.inst.GetCellsData().First(c => c.Type == ResourceType.None && c.TreeAmount == 0 && c.OccupyingStructure.Count == 0
             && Vector3.Distance(c.Position, cells[0].Position) is > 3 and < 5).Center;
         ogre.Wake();
-        Assert.True(Until(game, 60, () => cells.Count(c => c.TopStructure.UniqueName == "rubble") == 1));
-        Assert.True(Until(game, 60, ogre.IsSleeping));
+        Assert.True(game.Until(60, () => cells.Count(c => c.TopStructure.UniqueName == "rubble") == 1));
+        Assert.True(game.Until(60, ogre.IsSleeping));
         var spared = houses.Single(h => h);
         Assert.Equal(spared.ModifiedMaxLife, spared.Life);
         Assert.Equal(keep.ModifiedMaxLife, keep.Life);
@@ -179,8 +169,8 @@ public class ThreatTests
         Build(game, "Town", "smallhouse", Town(game).GetCell());
         DragonSpawn.inst.DragonVisit(1);
         var dragon = DragonSpawn.inst.currentDragons.Single();
-        Assert.True(Until(game, 150, () => Fires().Length > 0));
-        Assert.True(Until(game, 20, () => dragon.GetState() == DragonController.DragonState.Leaving));
+        Assert.True(game.Until(150, () => Fires().Length > 0));
+        Assert.True(game.Until(20, () => dragon.GetState() == DragonController.DragonState.Leaving));
     }
 
     [Fact]
@@ -190,9 +180,9 @@ public class ThreatTests
         var tower = Supplied(game, "Castle", "archer", Town(game));
         var dragon = UnityEngine.Object.Instantiate(DragonSpawn.inst.dragonLevel1Prefab).GetComponent<DragonController>();
         DragonSpawn.inst.Spawn(dragon, 1, 600, 3, 0, 2, 3, 1);
-        Assert.True(Until(game, 90, () => dragon.GetState() == DragonController.DragonState.Dead));
-        Assert.True(Until(game, 30, () => dragon.transform.position.y <= 0));
-        Assert.True(Until(game, 30, () => DragonSpawn.inst.currentDragons.Count == 0));
+        Assert.True(game.Until(90, () => dragon.GetState() == DragonController.DragonState.Dead));
+        Assert.True(game.Until(30, () => dragon.transform.position.y <= 0));
+        Assert.True(game.Until(30, () => DragonSpawn.inst.currentDragons.Count == 0));
     }
 
     /// <summary>
@@ -215,7 +205,7 @@ public class ThreatTests
             }
             Crowd(keep, 61);
             Weather.inst.weatherTimeScale = 20;
-            Assert.True(Until(game, 10, () => Player.inst.CurrYear == 2));
+            Assert.True(game.Until(10, () => Player.inst.CurrYear == 2));
             game.Run("wait 1");
             Assert.Equal(easy, RaiderSystem.inst.raiderSpawns.Count > 0);
             Assert.Equal(!easy, DragonSpawn.inst.currentDragons.Count > 0);

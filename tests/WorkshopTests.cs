@@ -38,15 +38,6 @@ public class WorkshopTests
         return null;
     }
 
-    static bool Until(TestGame game, int seconds, Func<bool> done)
-    {
-        for (int i = 0; i < seconds && !done(); i++)
-        {
-            game.Run("wait 1");
-        }
-        return done();
-    }
-
     static int Stock(FreeResourceType type) => Player.inst.Resources.Get(type);
 
     /// <summary>No tax without a throne room; with one, a full house pays the rate in gold each tax period.</summary>
@@ -56,7 +47,7 @@ public class WorkshopTests
         var game = new TestGame().Play();
         var keep = Town(game);
         var home = Build(game, "Town", "smallhouse", keep.GetCell()).GetComponent<Home>();
-        Assert.True(Until(game, 60, () => home.Residents.Count == 3));
+        Assert.True(game.Until(60, () => home.Residents.Count == 3));
         game.Run("click Tax rate", "wait 0.1");
         Assert.Equal(0, Player.inst.taxRate);
 
@@ -67,7 +58,7 @@ public class WorkshopTests
         Assert.True(Player.inst.DoesAnyBuildingHaveUniqueName("throneroom"));
         game.Run("click Tax rate", "click Tax rate");
         int gold = Stock(FreeResourceType.Gold);
-        Assert.True(Until(game, 70, () => Stock(FreeResourceType.Gold) > gold));
+        Assert.True(game.Until(70, () => Stock(FreeResourceType.Gold) > gold));
         Assert.Equal(2, Player.inst.taxRate);
         Assert.Equal(gold + 2, Stock(FreeResourceType.Gold));
     }
@@ -79,7 +70,7 @@ public class WorkshopTests
         var keep = Town(game);
         var kiln = Build(game, "Industry", "charcoalmaker", keep.GetCell()).GetComponent<CharcoalMaker>();
         int wood = Player.inst.keep.woodStack.Count();
-        Assert.True(Until(game, 90, () => kiln.charcoalStack.Count() > 0));
+        Assert.True(game.Until(90, () => kiln.charcoalStack.Count() > 0));
         Assert.True(Player.inst.keep.woodStack.Count() < wood);
     }
 
@@ -91,7 +82,7 @@ public class WorkshopTests
         var keep = Town(game);
         Build(game, "Industry", "charcoalmaker", keep.GetCell());
         var baker = Build(game, "Food", "baker", keep.GetCell()).GetComponent<Baker>();
-        Assert.True(Until(game, 150, () => baker.breadStack.Cast<UnityEngine.Transform>().Any(t => t.gameObject.activeSelf)));
+        Assert.True(game.Until(150, () => baker.breadStack.Cast<UnityEngine.Transform>().Any(t => t.gameObject.activeSelf)));
     }
 
     /// <summary>A blacksmith takes ore and charcoal from piles left on the ground, as demolished workshops leave them, and makes tools.</summary>
@@ -106,7 +97,7 @@ public class WorkshopTests
         }
         var smith = Build(game, "Industry", "blacksmith", keep.GetCell()).GetComponent<Blacksmith>();
         Assert.Equal(6, Stock(FreeResourceType.IronOre) + Stock(FreeResourceType.Charcoal));
-        Assert.True(Until(game, 120, () => smith.resourceStack.Count() > 0));
+        Assert.True(game.Until(120, () => smith.resourceStack.Count() > 0));
         Assert.Equal(0, Stock(FreeResourceType.IronOre));
         Assert.Equal(smith.resourceStack.Count(), Stock(FreeResourceType.Tools));
     }
@@ -122,6 +113,6 @@ public class WorkshopTests
             Build(game, "Town", "road", far);
         }
         var market = (IResourceStorage)Build(game, "Food", "market", keep.GetCell()).GetComponent<Market>();
-        Assert.True(Until(game, 90, () => market.StoredPublicResources().Get(FreeResourceType.Wheat) > 0));
+        Assert.True(game.Until(90, () => market.StoredPublicResources().Get(FreeResourceType.Wheat) > 0));
     }
 }
