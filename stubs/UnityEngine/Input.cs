@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: Input (keys, mouse and wheel set by the host), KeyCode, Touch.
+// Stands in for the Unity engine: Input (keys and mouse set by the host; the wheel stays still), KeyCode, Touch.
 using System;
 using System.Collections.Generic;
 
@@ -39,7 +39,6 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>(), released = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        static float scroll, pendingScroll;
 
         public static Vector3 mousePosition { get; private set; }
 
@@ -71,8 +70,8 @@ namespace UnityEngine
 
         public static bool GetMouseButtonUp(int button) => GetKeyUp(Mouse(button));
 
-        // Only the wheel is an axis here; the host's wheel value is handed on as it is.
-        public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? scroll : 0f;
+        // Only the wheel is an axis the code reads, and no command turns it.
+        public static float GetAxis(string axisName) => 0f;
 
         public static void SetKey(KeyCode key, bool isHeld)
         {
@@ -86,8 +85,6 @@ namespace UnityEngine
 
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
 
-        public static void SetScroll(float delta) => pendingScroll += delta;
-
         internal static void NextFrame()
         {
             down.Clear();
@@ -96,8 +93,6 @@ namespace UnityEngine
             up.Clear();
             up.UnionWith(released);
             released.Clear();
-            scroll = pendingScroll;
-            pendingScroll = 0;
         }
     }
 }
